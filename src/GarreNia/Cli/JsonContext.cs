@@ -1,0 +1,13 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using GarreNia.Cli.Models;
+
+namespace GarreNia.Cli;
+
+[JsonSerializable(typeof(ApiResponse<UploadResponseData>))]
+[JsonSerializable(typeof(ApiResponse<CheckResponseData>))]
+[JsonSerializable(typeof(ApiResponse<StatusResponseData>))]
+[JsonSerializable(typeof(ApiResponse<ChunkedUploadInitResponse>))]
+[JsonSerializable(typeof(ChunkedUploadInitRequest))]
+[JsonSerializable(typeof(AppConfig))]
+internal partial class JsonContext : JsonSerializerContext;
