@@ -4,6 +4,7 @@ using GarreNia.Cli.Models;
 
 namespace GarreNia.Cli;
 
+[JsonSourceGenerationOptions(JsonSerializerDefaults.Web)]
 [JsonSerializable(typeof(ApiResponse<UploadResponseData>))]
 [JsonSerializable(typeof(ApiResponse<CheckResponseData>))]
 [JsonSerializable(typeof(ApiResponse<StatusResponseData>))]
