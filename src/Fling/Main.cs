@@ -4,6 +4,8 @@ using BoneLib;
 using UnityEngine;
 using SLZ.Interaction;
 
+[assembly: MelonInfo(typeof(Fling.Main), Fling.BuildInfo.Name, Fling.BuildInfo.Version, Fling.BuildInfo.Author)]
+
 namespace Fling
 {
     /// <summary>
