@@ -50,8 +50,9 @@ void Run(string command)
             var path = command["menu".Length..].Trim();
             var up = !path.EndsWith(" -");
             path = path.TrimEnd('+', '-').TrimEnd();
-            MenuElement element = MenuManager.Categories.Last(c => c.Name == path.Split('/')[0]);
-            foreach (var name in path.Split('/')[1..])
+            var names = path.Split('/');
+            MenuElement element = MenuManager.Categories.Last(c => c.Name == names[0]);
+            foreach (var name in names[1..])
                 element = ((MenuCategory)element).Elements.First(e => e.Name == name);
             Console.WriteLine($"{path} = {Press(element, up)}");
             break;
