@@ -27,6 +27,7 @@ namespace Fling
         private Vector3 PreviousVelocity;
         private Vector3 CurrentVelocity;
         private Vector3 VehicleVelocity;
+        private bool SeatedFling;
         private float StartTime;
         private float EndTime;
 
@@ -78,6 +79,7 @@ namespace Fling
             {
                 if (Preferences.IsRagdollEnabled)
                 {
+                    SeatedFling = Preferences.IsVehicleEnabled && Player.rigManager.activeSeat;
                     if (Preferences.IsVehicleEnabled)
                     {
                         if (Player.rigManager.activeSeat)
@@ -107,11 +109,12 @@ namespace Fling
                 }
             }
             // Between 0.5 s and 1 s after a fling, the player is ragdolled again if the legs are
-            // not kinematic. This is also where the vehicle velocity gets applied.
+            // not kinematic. This is also where the vehicle velocity of a fling from a seat gets
+            // applied.
             if (Time.time - StartTime >= 0.5 && Time.time - StartTime <= 1 && !Player.physicsRig._legsKinematic && Preferences.IsVehicleEnabled)
             {
                 Ragdoll();
-                if (Preferences.CarryVehicleForces)
+                if (Preferences.CarryVehicleForces && SeatedFling)
                 {
                     Player.physicsRig.torso.rbChest.velocity = VehicleVelocity * ForceMultiplier / 3;
                 }

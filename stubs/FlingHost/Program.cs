@@ -6,7 +6,7 @@
 //   set mass <kg>                    the avatar's mass
 //   set ground <metres|none>         how far below the feet the ground is (none at first)
 //   set seat <1|0>                   whether the player sits in a seat
-//   frame <seconds> <vx> <vy> <vz>   advances time, sets the body velocity, calls OnUpdate and prints
+//   frame <seconds> <vx> <vy> <vz>   advances time, sets the body and chest velocity, calls OnUpdate and prints
 //                                    time, ragdolled, health, seat state, chest velocity, arm force
 using System.Globalization;
 using System.Reflection;
@@ -67,7 +67,7 @@ void Run(string command)
             break;
         case ["frame", var seconds, var vx, var vy, var vz]:
             Time.time += Number(seconds);
-            Player.physicsRig.wholeBodyVelocity = new Vector3(Number(vx), Number(vy), Number(vz));
+            Player.physicsRig.wholeBodyVelocity = Player.physicsRig.torso.rbChest.velocity = new Vector3(Number(vx), Number(vy), Number(vz));
             mod.OnUpdate();
             var rig = Player.physicsRig;
             Console.WriteLine(FormattableString.Invariant(

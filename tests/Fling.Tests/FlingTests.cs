@@ -71,6 +71,11 @@ public sealed class FlingTests : IDisposable
         Assert.Contains("seat=OCCUPIED", frames[2]);
         Assert.Contains("chest=(0.00, 0.00, 0.00)", frames[3]);
         Assert.Contains("chest=(3.00, 0.00, 0.00)", frames[4]);
+
+        // With the same saved settings, on foot the chest keeps its own velocity through the
+        // follow-up window.
+        var onFoot = Frames(Run(["level", "frame 2 0 0 0", "frame 0.1 10 0 0", "frame 0.5 10 0 0"]));
+        Assert.Contains("chest=(10.00, 0.00, 0.00)", onFoot[2]);
     }
 
     [Fact]
