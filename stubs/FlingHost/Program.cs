@@ -6,8 +6,9 @@
 //   set mass <kg>                    the avatar's mass
 //   set ground <metres|none>         how far below the feet the ground is (none at first)
 //   set seat <1|0>                   whether the player sits in a seat
-//   frame <seconds> <vx> <vy> <vz>   advances time, sets the body and chest velocity, calls OnUpdate and prints
-//                                    time, ragdolled, health, seat state, chest velocity, arm force
+//   frame <seconds> <vx> <vy> <vz>   advances time, sets the body and chest velocity, calls OnUpdate
+//                                    and prints time, ragdolled, health, seat state, chest velocity
+//                                    and arm force
 using System.Globalization;
 using System.Reflection;
 using BoneLib;
