@@ -1,4 +1,3 @@
-using System;
 using MelonLoader;
 using BoneLib;
 using UnityEngine;
@@ -37,7 +36,7 @@ namespace Fling
 
         public override void OnInitializeMelon()
         {
-            Hooking.OnLevelInitialized += (Action<LevelInfo>)delegate
+            Hooking.OnLevelInitialized += delegate
             {
                 OnSceneAwake();
             };

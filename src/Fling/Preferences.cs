@@ -1,4 +1,3 @@
-using System;
 using BoneLib.BoneMenu.Elements;
 using MelonLoader;
 
@@ -116,10 +115,10 @@ namespace Fling
             // Menu elements start at the values loaded above. They must be created after the
             // entries exist.
             var page = BoneLib.BoneMenu.MenuManager.CreateCategory("Fling", "#6279b8");
-            page.CreateBoolElement("Mod Toggle", "#6279b8", IsEnabled, new Action<bool>(OnSetEnabled));
+            page.CreateBoolElement("Mod Toggle", "#6279b8", IsEnabled, OnSetEnabled);
 
             SubPanelElement FlingOptions = page.CreateSubPanel("Trigger", "#8ea4d2");
-            FlingOptions.CreateBoolElement("Airborne Only", "#49516f", AirborneOnly, new Action<bool>(OnSetAirborneOnly));
+            FlingOptions.CreateBoolElement("Airborne Only", "#49516f", AirborneOnly, OnSetAirborneOnly);
             // The arguments after the start value are increment, minimum and maximum. Every float
             // setting in this menu uses a step of 1 and a range of 1 to 100.
             FlingOptions.CreateFloatElement("Speed Threshold", "#49516f", Main.SpeedThreshold, 1, 1, 100, (float st) =>
@@ -129,7 +128,7 @@ namespace Fling
                 MelonPrefSpeedThreshold.Value = st;
                 MelonPrefCategory.SaveToFile();
             });
-            FlingOptions.CreateBoolElement("Mass Effects Fling", "#49516f", AvatarMass, new Action<bool>(OnSetAvatarMass));
+            FlingOptions.CreateBoolElement("Mass Effects Fling", "#49516f", AvatarMass, OnSetAvatarMass);
             FlingOptions.CreateFloatElement("Mass Multiplier", "#49516f", Main.MassMultiplier, 1, 1, 100, (float mm) =>
             {
                 Main.MassMultiplier = mm;
@@ -138,8 +137,8 @@ namespace Fling
             });
 
             SubPanelElement RagdollOptions = page.CreateSubPanel("Ragdoll", "#8ea4d2");
-            RagdollOptions.CreateBoolElement("Ragdoll Toggle", "#49516f", IsRagdollEnabled, new Action<bool>(OnSetRagdollEnabled));
-            RagdollOptions.CreateBoolElement("Dynamic Ragdoll Time", "#49516f", SpeedEffectsRagdoll, new Action<bool>(OnSetSpeedEffects));
+            RagdollOptions.CreateBoolElement("Ragdoll Toggle", "#49516f", IsRagdollEnabled, OnSetRagdollEnabled);
+            RagdollOptions.CreateBoolElement("Dynamic Ragdoll Time", "#49516f", SpeedEffectsRagdoll, OnSetSpeedEffects);
             // Shown as "Manual Ragdoll Time". It is only used while Dynamic Ragdoll Time is off.
             // When that setting is on, it still caps the dynamic time at twice its value.
             RagdollOptions.CreateFloatElement("Manual Ragdoll Time", "#49516f", Main.RagdollTime, 1, 1, 100, (float rt) =>
@@ -155,10 +154,10 @@ namespace Fling
                 MelonPrefImmunityTime.Value = it;
                 MelonPrefCategory.SaveToFile();
             });
-            RagdollOptions.CreateBoolElement("Keep Arm Control", "#49516f", KeepArmControl, new Action<bool>(OnSetArmControl));
+            RagdollOptions.CreateBoolElement("Keep Arm Control", "#49516f", KeepArmControl, OnSetArmControl);
 
             SubPanelElement DamageOptions = page.CreateSubPanel("Damage", "#8ea4d2");
-            DamageOptions.CreateBoolElement("Damage Toggle", "#49516f", IsDamageEnabled, new Action<bool>(OnSetDamageEnabled));
+            DamageOptions.CreateBoolElement("Damage Toggle", "#49516f", IsDamageEnabled, OnSetDamageEnabled);
             DamageOptions.CreateFloatElement("Damage Multiplier", "#49516f", Main.DamageMultiplier, 1, 1, 100, (float dm) =>
             {
                 Main.DamageMultiplier = dm;
@@ -173,8 +172,8 @@ namespace Fling
             });
 
             SubPanelElement VehicleOptions = page.CreateSubPanel("Vehicle", "#8ea4d2");
-            VehicleOptions.CreateBoolElement("Vehicle Toggle", "#49516f", IsVehicleEnabled, new Action<bool>(OnSetVehicleEnabled));
-            VehicleOptions.CreateBoolElement("Carry Forces", "#49516f", CarryVehicleForces, new Action<bool>(OnSetVehicleForces));
+            VehicleOptions.CreateBoolElement("Vehicle Toggle", "#49516f", IsVehicleEnabled, OnSetVehicleEnabled);
+            VehicleOptions.CreateBoolElement("Carry Forces", "#49516f", CarryVehicleForces, OnSetVehicleForces);
             // The stored vehicle velocity is multiplied by this value and then divided by 3 before
             // it reaches the chest.
             VehicleOptions.CreateFloatElement("Force Multiplier", "#49516f", Main.ForceMultiplier, 1, 1, 100, (float fm) =>
