@@ -48,7 +48,7 @@ namespace Fling
 
         public static MelonPreferences_Entry<float> MelonPrefDamageThreshold { get; private set; }
 
-        public static MelonPreferences_Entry<float> MelonPrefDamageMutiplier { get; private set; }
+        public static MelonPreferences_Entry<float> MelonPrefDamageMultiplier { get; private set; }
 
         public static MelonPreferences_Entry<bool> MelonPrefVehicleEnabled { get; private set; }
         public static bool IsVehicleEnabled { get; private set; }
@@ -56,7 +56,7 @@ namespace Fling
         public static MelonPreferences_Entry<bool> MelonPrefVehicleForces { get; private set; }
         public static bool CarryVehicleForces { get; private set; }
 
-        public static MelonPreferences_Entry<float> MelonPrefForceMutiplier { get; private set; }
+        public static MelonPreferences_Entry<float> MelonPrefForceMultiplier { get; private set; }
 
         /// <summary>
         /// Must run before Main.OnUpdate reads any setting. It is called from
@@ -102,15 +102,15 @@ namespace Fling
             IsDamageEnabled = MelonPrefDamageEnabled.Value;
             MelonPrefDamageThreshold = MelonPrefCategory.CreateEntry("Damage Threshold", Main.DamageThreshold);
             Main.DamageThreshold = MelonPrefDamageThreshold.Value;
-            MelonPrefDamageMutiplier = MelonPrefCategory.CreateEntry("Damage Multiplier", Main.DamageMultiplier);
-            Main.DamageMultiplier = MelonPrefDamageMutiplier.Value;
+            MelonPrefDamageMultiplier = MelonPrefCategory.CreateEntry("Damage Multiplier", Main.DamageMultiplier);
+            Main.DamageMultiplier = MelonPrefDamageMultiplier.Value;
 
             MelonPrefVehicleEnabled = MelonPrefCategory.CreateEntry("Vehicle Enabled", false);
             IsVehicleEnabled = MelonPrefVehicleEnabled.Value;
             MelonPrefVehicleForces = MelonPrefCategory.CreateEntry("Carry Vehicle Forces", false);
             CarryVehicleForces = MelonPrefVehicleForces.Value;
-            MelonPrefForceMutiplier = MelonPrefCategory.CreateEntry("Vehicle Force Multiplier", Main.ForceMultiplier);
-            Main.ForceMultiplier = MelonPrefForceMutiplier.Value;
+            MelonPrefForceMultiplier = MelonPrefCategory.CreateEntry("Vehicle Force Multiplier", Main.ForceMultiplier);
+            Main.ForceMultiplier = MelonPrefForceMultiplier.Value;
 
             // Menu elements start at the values loaded above. They must be created after the
             // entries exist.
@@ -161,7 +161,7 @@ namespace Fling
             DamageOptions.CreateFloatElement("Damage Multiplier", "#49516f", Main.DamageMultiplier, 1, 1, 100, (float dm) =>
             {
                 Main.DamageMultiplier = dm;
-                MelonPrefDamageMutiplier.Value = dm;
+                MelonPrefDamageMultiplier.Value = dm;
                 MelonPrefCategory.SaveToFile();
             });
             DamageOptions.CreateFloatElement("Damage Threshold", "#49516f", Main.DamageThreshold, 1, 1, 100, (float dt) =>
@@ -179,7 +179,7 @@ namespace Fling
             VehicleOptions.CreateFloatElement("Force Multiplier", "#49516f", Main.ForceMultiplier, 1, 1, 100, (float fm) =>
             {
                 Main.ForceMultiplier = fm;
-                MelonPrefForceMutiplier.Value = fm;
+                MelonPrefForceMultiplier.Value = fm;
                 MelonPrefCategory.SaveToFile();
             });
         }
